@@ -212,7 +212,7 @@ namespace DalleLia
                 {
                     // Uses the width of the app's current main page, not of this page. Before
                     // layout has run this width can still be -1.
-                    var screenSize = Application.Current.MainPage.Width;
+                    var screenSize = Xamarin.Forms.Application.Current.MainPage.Width;
                     var setWidth = _Station.LogoPosSize.Substring(_Station.LogoPosSize.Length - 2);
                     var SetWidthInt = 100;
                     // If the percent digits do not parse, TryParse sets SetWidthInt to 0, not to
@@ -585,7 +585,7 @@ namespace DalleLia
                                 case (int)StreamType.CommunityRadioGroup:
                                     try
                                     {
-                                        var url = "https://wavecast.example/api/GetNowPlaying.php";
+                                        var url = App.ApiUrl + "GetNowPlaying.php";
 
                                         // Sets the process-wide protocol to TLS 1.2 only, which
                                         // affects every later connection that uses
@@ -813,7 +813,7 @@ namespace DalleLia
         /// </summary>
         private async System.Threading.Tasks.Task ITunesNowPlaying(bool UseNewTheme, string NowPlaying)
         {
-            var url = "https://itunes.apple.com/search?term=" + Uri.EscapeDataString(NowPlaying);
+            var url = App.ITunesUrl + "search?term=" + Uri.EscapeDataString(NowPlaying);
 
             ServicePointManager.SecurityProtocol =
                             SecurityProtocolType.Tls12;
@@ -863,16 +863,12 @@ namespace DalleLia
             }
         }
 
-        /// <summary>
-        /// The title has no space before "on", so it reads as, for example, "Listen to Xon
-        /// Wavecast".
-        /// </summary>
         private async void tbShare_Clicked(object sender, EventArgs e)
         {
             ShareTextRequest request = new ShareTextRequest
             {
                 Uri = "https://wavecast.example",
-                Title = "Listen to " + _Station.Name + "on Wavecast"
+                Title = "Listen to " + _Station.Name + " on Wavecast"
             };
             await Share.RequestAsync(request);
 
