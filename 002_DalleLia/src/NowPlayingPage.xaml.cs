@@ -435,7 +435,7 @@ namespace DalleLia
                 ErrorHolding.Add("Play Error", ex.Message);
                 Analytics.TrackEvent($"Cant Turn Keep Screen On", ErrorHolding);
             }
-            if (!string.IsNullOrEmpty(_Station.Stream))
+            if (!string.IsNullOrEmpty(_Station?.Stream))
             {
                 ViewModel.Play(_Station.Stream);
             }

@@ -1,0 +1,61 @@
+// Stand-in for the Android system's part: starts MainActivity as the launcher icon would, shows the
+// current page as text, and taps the views named on standard input.
+using System;
+using System.Linq;
+using Xamarin.Forms;
+
+new Android.App.Instrumentation().CallActivityOnCreate(new DalleLia.Droid.MainActivity(), null);
+string line;
+while ((line = Console.ReadLine()) != null)
+{
+    var page = Application.Current.MainPage is NavigationPage navigation ? navigation.CurrentPage : Application.Current.MainPage;
+    if (line.Trim().Length > 0)
+    {
+        var view = page.FindByName<View>(line.Trim());
+        if (view == null)
+        {
+            Console.WriteLine($"no view named {line.Trim()}");
+            continue;
+        }
+        foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+        {
+            tap.SendTapped(view);
+        }
+    }
+    Console.WriteLine($"page background {page.BackgroundColor.ToHex()}");
+    Show(page);
+}
+
+static void Show(Element element)
+{
+    if (element is VisualElement visual && !visual.IsVisible)
+    {
+        return;
+    }
+    if (!string.IsNullOrEmpty(element.StyleId))
+    {
+        switch (element)
+        {
+            case Label label:
+                Console.WriteLine($"  {label.StyleId}: \"{label.Text}\" {label.TextColor.ToHex()}");
+                break;
+            case Image image:
+                var source = image.Source is UriImageSource uri ? uri.Uri.ToString() : (image.Source as FileImageSource)?.File;
+                Console.WriteLine($"  {image.StyleId}: {source} width {image.WidthRequest} {Options(image.VerticalOptions)}/{Options(image.HorizontalOptions)}");
+                break;
+            case WebView web:
+                var html = (web.Source as HtmlWebViewSource)?.Html ?? string.Empty;
+                Console.WriteLine($"  {web.StyleId}: {html.Substring(0, Math.Min(html.Length, 80))}");
+                break;
+            case Grid grid:
+                Console.WriteLine($"  {grid.StyleId}: {grid.BackgroundColor.ToHex()}");
+                break;
+        }
+    }
+    foreach (var child in ((IElementController)element).LogicalChildren)
+    {
+        Show(child);
+    }
+}
+
+static string Options(LayoutOptions options) => options.Alignment + (options.Expands ? "AndExpand" : string.Empty);
