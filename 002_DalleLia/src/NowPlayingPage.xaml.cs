@@ -215,10 +215,13 @@ namespace DalleLia
                     var screenSize = Xamarin.Forms.Application.Current.MainPage.Width;
                     var setWidth = _Station.LogoPosSize.Substring(_Station.LogoPosSize.Length - 2);
                     var SetWidthInt = 100;
-                    // If the percent digits do not parse, TryParse sets SetWidthInt to 0, not to
-                    // the 100 it started with. Example: a 360-wide screen with "…75" gives 360 /
-                    // 100 * 75 = 270; with "…ab" it gives 0.
-                    int.TryParse(setWidth, out SetWidthInt);
+                    // If the percent digits do not parse, the width stays at the 100 it started
+                    // with. Example: a 360-wide screen with "…75" gives 360 / 100 * 75 = 270; with
+                    // "…ab" it gives 360.
+                    if (!int.TryParse(setWidth, out SetWidthInt))
+                    {
+                        SetWidthInt = 100;
+                    }
                     var FinalSize = screenSize / 100 * SetWidthInt;
                     imgStationLogo.WidthRequest = FinalSize;
 
@@ -324,9 +327,8 @@ namespace DalleLia
             }
             catch (Exception ex)
             {
-                // Dictionary.Add throws on a key that is already present, so a second failure on
-                // the same page throws again from inside this catch.
-                ErrorHolding.Add("SetStation Settings Error", ex.Message);
+                // The key is set, not added, so a second failure on the same page replaces it.
+                ErrorHolding["SetStation Settings Error"] = ex.Message;
                 Analytics.TrackEvent("CATCH: BackgroundColor", ErrorHolding);
             }
             try
@@ -357,7 +359,7 @@ namespace DalleLia
             }
             catch (Exception ex)
             {
-                ErrorHolding.Add("SSS Error", ex.Message);
+                ErrorHolding["SSS Error"] = ex.Message;
                 Analytics.TrackEvent("CATCH: MainBackgroundColor", ErrorHolding);
             }
         }

@@ -64,12 +64,13 @@ namespace DalleLia.Tests
         }
 
         /// <summary>
-        /// Calls MainActivity.OnCreate as Android does, and returns the page it shows.
+        /// Calls MainActivity.OnCreate as Android does, and returns the page it shows. A pollTimer
+        /// given takes the place of the page's 15-second one.
         /// </summary>
-        public NowPlayingPage Start()
+        public NowPlayingPage Start(TimerClass pollTimer = null)
         {
             App.NowPlayingtimer?.Stop();
-            App.NowPlayingtimer = null;
+            App.NowPlayingtimer = pollTimer;
             new Instrumentation().CallActivityOnCreate(new MainActivity(), null);
             return (NowPlayingPage)((NavigationPage)Xamarin.Forms.Application.Current.MainPage).CurrentPage;
         }

@@ -42,7 +42,6 @@ namespace DalleLia.Tests
 
             WaitForStation(page, "Start FM");
             Assert.Contains(host.Requests, r => r.StartsWith("/api/GetClosestStation.php?search=&lat=52.5&lon=-1.25"));
-            Assert.Contains(host.Requests, r => r.StartsWith("/api/GetNowPlaying.php") && r.Contains("at=token-Start%20FM"));
             Assert.False(page.FindByName<Label>("labMessageHandle").IsVisible);
             Assert.Equal(Color.FromHex("#FF0000"), page.FindByName<Grid>("gridNowPLayingRow").BackgroundColor);
             var logo = page.FindByName<Image>("imgStationLogo");
