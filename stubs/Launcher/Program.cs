@@ -9,12 +9,13 @@ string line;
 while ((line = Console.ReadLine()) != null)
 {
     var page = Application.Current.MainPage is NavigationPage navigation ? navigation.CurrentPage : Application.Current.MainPage;
-    if (line.Trim().Length > 0)
+    var name = line.Trim();
+    if (name.Length > 0)
     {
-        var view = page.FindByName<View>(line.Trim());
+        var view = page.FindByName<View>(name);
         if (view == null)
         {
-            Console.WriteLine($"no view named {line.Trim()}");
+            Console.WriteLine($"no view named {name}");
             continue;
         }
         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
