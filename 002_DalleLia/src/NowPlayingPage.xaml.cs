@@ -518,8 +518,8 @@ namespace DalleLia
         }
 
         /// <summary>
-        /// Runs on a worker thread through Task.Run, but it sets labels, images and WebView sources
-        /// directly. The result is always true: every failure is caught and logged.
+        /// Fetches on a worker thread through Task.Run, and sets labels, images and WebView sources
+        /// on the main thread. The result is always true: every failure is caught and logged.
         /// </summary>
         private async System.Threading.Tasks.Task<bool> GetPlayingNowInfo()
         {
@@ -580,8 +580,11 @@ namespace DalleLia
                                     // inside the WebView. The timer is then stopped, since the
                                     // script keeps the title up to date itself.
                                     html22.Html = $"<script src=\"https://code.jquery.com/jquery-1.11.3.min.js\"></script><script src=\"https://public.radio.co/playerapi/jquery.radiocoplayer.min.js\"></script><div class=\"radioplayer\" data-src=\"{_Station.Stream}\" data-autoplay=\"false\" data-playbutton=\"false\" data-volumeslider=\"false\" data-elapsedtime=\"false\" data-nowplaying=\"true\" data-showplayer=\"false\" data-volume=\"1\" data-showartwork=\"false\"></div><script>var player = $('.radioplayer').radiocoPlayer();</script>";
-                                    RadioCoNowPlaying.Source = html22;
-                                    RadioCoNowPlaying.IsVisible = true;
+                                    await Device.InvokeOnMainThreadAsync(() =>
+                                    {
+                                        RadioCoNowPlaying.Source = html22;
+                                        RadioCoNowPlaying.IsVisible = true;
+                                    });
                                     App.NowPlayingtimer.Stop();
                                     break;
                                 case (int)StreamType.CommunityRadioGroup:
@@ -684,6 +687,9 @@ namespace DalleLia
                             }
                         }
 
+                        // Views are only changed on the main thread.
+                        await Device.InvokeOnMainThreadAsync(async () =>
+                        {
                         bool tempMargin = false;
                         // A 5-character LogoPosSize switches the looked-up artwork to the full
                         // background in place of the small thumbnail.
@@ -787,6 +793,7 @@ namespace DalleLia
                             labShow.IsVisible = false;
                             ShowGrid.IsVisible = false;
                         }
+                        });
                     }
 
                     return true;
@@ -822,7 +829,8 @@ namespace DalleLia
             var client2 = new RestClient(url);
             var request = new RestRequest();
 
-            var response2 = client2.Get(request);
+            // Awaited, so that the main thread that calls this is not held up meanwhile.
+            var response2 = await client2.ExecuteGetAsync(request);
             if (response2.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 try
