@@ -1,7 +1,9 @@
 // Stand-in for the Android APIs that the head calls (Mono.Android): services run in this process,
-// and MediaPlayer prints what it would play.
+// one main thread runs the app's UI work, and MediaPlayer prints what it would play.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace Android.App
 {
@@ -18,11 +20,32 @@ namespace Android.App
     }
 
     /// <summary>
-    /// Drives an activity's lifecycle as the system does.
+    /// Drives an activity's lifecycle as the system does, on the main thread.
     /// </summary>
     public class Instrumentation
     {
-        public void CallActivityOnCreate(Activity activity, Android.OS.Bundle icicle) => activity.OnCreate(icicle);
+        public void CallActivityOnCreate(Activity activity, Android.OS.Bundle icicle) => RunOnMainSync(() => activity.OnCreate(icicle));
+
+        /// <summary>
+        /// Runs runner on the main thread and returns when it has run.
+        /// </summary>
+        public void RunOnMainSync(Action runner)
+        {
+            if (Android.OS.Looper.MainLooper.IsCurrentThread)
+            {
+                runner();
+                return;
+            }
+            using (var done = new ManualResetEventSlim())
+            {
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+                {
+                    runner();
+                    done.Set();
+                });
+                done.Wait();
+            }
+        }
     }
 
     public abstract class Service : Android.Content.Context
@@ -142,6 +165,64 @@ namespace Android.OS
 
     public interface IBinder
     {
+    }
+
+    /// <summary>
+    /// The main thread's message loop: its thread runs each posted action in turn, with a
+    /// SynchronizationContext that posts back to it, as Xamarin.Android's does, so that an await
+    /// begun there goes on there. An exception that an action throws ends the app.
+    /// </summary>
+    public sealed class Looper
+    {
+        public static Looper MainLooper { get; } = new Looper();
+
+        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly Thread thread;
+
+        private Looper()
+        {
+            thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new LooperContext(this));
+                foreach (var action in queue.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            }) { IsBackground = true, Name = "main" };
+            thread.Start();
+        }
+
+        public bool IsCurrentThread => Thread.CurrentThread == thread;
+
+        internal void Enqueue(Action action) => queue.Add(action);
+
+        private sealed class LooperContext : SynchronizationContext
+        {
+            private readonly Looper looper;
+
+            public LooperContext(Looper looper)
+            {
+                this.looper = looper;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => looper.Enqueue(() => d(state));
+        }
+    }
+
+    public class Handler
+    {
+        private readonly Looper looper;
+
+        public Handler(Looper looper)
+        {
+            this.looper = looper;
+        }
+
+        public bool Post(Action action)
+        {
+            looper.Enqueue(action);
+            return true;
+        }
     }
 }
 

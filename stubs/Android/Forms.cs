@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms' Android platform (Xamarin.Forms.Platform.Android): headless platform
-// services, a 360x640 screen at scale 1 with no renderers, and alerts printed instead of shown.
+// services on Android's main thread, a 360x640 screen at scale 1 whose renderers draw nothing but, as
+// Android's views do, refuse a change from another thread, and alerts printed instead of shown.
 using System;
 using System.IO;
 using System.Reflection;
@@ -33,13 +34,13 @@ namespace Xamarin.Forms
 
         private class HeadlessPlatformServices : IPlatformServices, ISystemResourcesProvider, IIsolatedStorageFile
         {
-            public bool IsInvokeRequired => false;
+            public bool IsInvokeRequired => !Android.OS.Looper.MainLooper.IsCurrentThread;
 
             public string RuntimePlatform => Device.Android;
 
             public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-            public void BeginInvokeOnMainThread(Action action) => action();
+            public void BeginInvokeOnMainThread(Action action) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
 
             public Ticker CreateTicker() => new HeadlessTicker();
 
@@ -88,7 +89,7 @@ namespace Xamarin.Forms
                 {
                     await Task.Delay(interval);
                 }
-                while (callback());
+                while (await Device.InvokeOnMainThreadAsync(callback));
             });
 
             public void QuitApplication()
@@ -136,7 +137,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Puts the application's main page on a 360x640 screen.
+        /// Puts the application's main page on a 360x640 screen, with a renderer for each view.
         /// </summary>
         protected void LoadApplication(Application application)
         {
@@ -150,10 +151,19 @@ namespace Xamarin.Forms.Platform.Android
             if (element is VisualElement visual)
             {
                 visual.IsPlatformEnabled = true;
+                visual.PropertyChanged += Render;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
                 Enable(child);
+            }
+        }
+
+        private static void Render(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (!global::Android.OS.Looper.MainLooper.IsCurrentThread)
+            {
+                throw new InvalidOperationException($"Only the main thread can touch the views: {((Element)sender).StyleId}.{e.PropertyName}");
             }
         }
     }

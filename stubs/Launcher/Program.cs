@@ -1,10 +1,11 @@
 // Stand-in for the Android system's part: starts MainActivity as the launcher icon would, shows the
-// current page as text, and taps the views named on standard input.
+// current page as text, and taps the views named on standard input on the main thread.
 using System;
 using System.Linq;
 using Xamarin.Forms;
 
-new Android.App.Instrumentation().CallActivityOnCreate(new DalleLia.Droid.MainActivity(), null);
+var instrumentation = new Android.App.Instrumentation();
+instrumentation.CallActivityOnCreate(new DalleLia.Droid.MainActivity(), null);
 string line;
 while ((line = Console.ReadLine()) != null)
 {
@@ -20,7 +21,7 @@ while ((line = Console.ReadLine()) != null)
         }
         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
         {
-            tap.SendTapped(view);
+            instrumentation.RunOnMainSync(() => tap.SendTapped(view));
         }
     }
     Console.WriteLine($"page background {page.BackgroundColor.ToHex()}");

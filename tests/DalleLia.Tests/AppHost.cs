@@ -80,7 +80,7 @@ namespace DalleLia.Tests
             var view = page.FindByName<View>(name);
             foreach (var recognizer in view.GestureRecognizers)
             {
-                ((TapGestureRecognizer)recognizer).SendTapped(view);
+                new Instrumentation().RunOnMainSync(() => ((TapGestureRecognizer)recognizer).SendTapped(view));
             }
         }
 
@@ -98,26 +98,25 @@ namespace DalleLia.Tests
         {
             while (listener.IsListening)
             {
-                HttpListenerContext context;
+                // Dispose may close the listener at any point of an answer.
                 try
                 {
-                    context = listener.GetContext();
+                    var context = listener.GetContext();
+                    Requests.Enqueue(context.Request.RawUrl);
+                    if (Answers.TryGetValue(context.Request.Url.AbsolutePath, out var answer))
+                    {
+                        var body = Encoding.UTF8.GetBytes(answer);
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 404;
+                    }
+                    context.Response.Close();
                 }
-                catch (HttpListenerException)
+                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
                 {
-                    return;
                 }
-                Requests.Enqueue(context.Request.RawUrl);
-                if (Answers.TryGetValue(context.Request.Url.AbsolutePath, out var answer))
-                {
-                    var body = Encoding.UTF8.GetBytes(answer);
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                }
-                else
-                {
-                    context.Response.StatusCode = 404;
-                }
-                context.Response.Close();
             }
         }
 

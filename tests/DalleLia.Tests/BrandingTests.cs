@@ -15,6 +15,8 @@ namespace DalleLia.Tests
         {
             using var host = new AppHost();
             host.Start();
+            // The started app's two lookups go to this host, not to the next test's.
+            AppHost.WaitFor(() => host.Requests.Count == 2, "the closest-station lookups");
             return new NowPlayingPage(station, buttons);
         }
 

@@ -93,7 +93,7 @@ namespace DalleLia.Tests
             }
             else
             {
-                AppHost.WaitFor(() => page.FindByName<Label>("labMessageHandle").IsVisible && page.ViewModel != null, "the load to fail");
+                AppHost.WaitFor(() => page.FindByName<Label>("labMessageHandle").IsVisible && page.ViewModel != null && host.Requests.Count == 2, "the load to fail");
             }
 
             AppHost.Tap(page, "BtnPlay");
