@@ -423,8 +423,8 @@ namespace DalleLia
         }
 
         /// <summary>
-        /// Keeps the screen awake while the stream plays. An empty Stream means the station has not
-        /// loaded yet, so the user is asked to try again.
+        /// Keeps the screen awake while the stream plays. An empty Stream, or no view model yet,
+        /// means the station has not loaded yet, so the user is asked to try again.
         /// </summary>
         private void Play_tapped(object sender, EventArgs e)
         {
@@ -437,7 +437,7 @@ namespace DalleLia
                 ErrorHolding.Add("Play Error", ex.Message);
                 Analytics.TrackEvent($"Cant Turn Keep Screen On", ErrorHolding);
             }
-            if (!string.IsNullOrEmpty(_Station?.Stream))
+            if (!string.IsNullOrEmpty(_Station?.Stream) && ViewModel != null)
             {
                 ViewModel.Play(_Station.Stream);
             }
@@ -450,7 +450,7 @@ namespace DalleLia
         private void Stop_tapped(object sender, EventArgs e)
         {
 
-            ViewModel.Stop();
+            ViewModel?.Stop();
 
             try
             {

@@ -16,7 +16,8 @@ namespace DalleLia.Tests
 {
     /// <summary>
     /// Starts the app as the launcher does, against a listener of the test's own on 127.0.0.1 that
-    /// answers each path with the document set for it (404 for the others), and records the console.
+    /// answers each path with the document set for it (404 for the others) while Answering is set,
+    /// and records the console.
     /// </summary>
     public sealed class AppHost : IDisposable
     {
@@ -26,6 +27,7 @@ namespace DalleLia.Tests
 
         public readonly ConcurrentDictionary<string, string> Answers = new ConcurrentDictionary<string, string>();
         public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
+        public readonly ManualResetEventSlim Answering = new ManualResetEventSlim(true);
         public readonly string Url;
 
         static AppHost()
@@ -103,6 +105,7 @@ namespace DalleLia.Tests
                 {
                     var context = listener.GetContext();
                     Requests.Enqueue(context.Request.RawUrl);
+                    Answering.Wait();
                     if (Answers.TryGetValue(context.Request.Url.AbsolutePath, out var answer))
                     {
                         var body = Encoding.UTF8.GetBytes(answer);

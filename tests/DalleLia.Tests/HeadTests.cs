@@ -104,6 +104,22 @@ namespace DalleLia.Tests
         }
 
         [Fact]
+        public void TapsWhileTheStationLoadsAskToTryAgain()
+        {
+            using var host = new AppHost();
+            Answer(host, NewStation("Slow FM"));
+            host.Answering.Reset();
+            var page = host.Start();
+
+            AppHost.Tap(page, "BtnStop");
+            AppHost.Tap(page, "BtnPlay");
+
+            Assert.Contains("[alert] Try Again: Not Ready, Try Again [OK]", AppHost.Output);
+            host.Answering.Set();
+            WaitForStation(page, "Slow FM");
+        }
+
+        [Fact]
         public void TappingTheErrorMessageRetriesTheLoad()
         {
             using var host = new AppHost();
