@@ -845,9 +845,9 @@ namespace DalleLia
                             if (UseNewTheme)
                             {
                                 await imgBackground.FadeTo(0,250);
-                                // Replacing "100" with "500" asks for the 500-pixel version. Every
-                                // "100" in the address is replaced, not just the size part.
-                                imgBackground.Source = Xamarin.Forms.ImageSource.FromUri(new Uri(itune.artworkUrl100.Replace("100", "500")));
+                                // Replacing the size part "100x100" with "500x500" asks for the
+                                // 500-pixel version.
+                                imgBackground.Source = Xamarin.Forms.ImageSource.FromUri(new Uri(ReplaceLastOccurrence(itune.artworkUrl100, "100x100", "500x500")));
                                 imgBackground.HorizontalOptions = Xamarin.Forms.LayoutOptions.FillAndExpand;
                                 imgBackground.VerticalOptions = Xamarin.Forms.LayoutOptions.FillAndExpand;
                                 imgBackground.Aspect = Xamarin.Forms.Aspect.AspectFit;
