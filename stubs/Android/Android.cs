@@ -38,7 +38,7 @@ namespace Android.App
             }
             using (var done = new ManualResetEventSlim())
             {
-                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+                Android.OS.Looper.MainLooper.Post(() =>
                 {
                     runner();
                     done.Set();
@@ -194,7 +194,7 @@ namespace Android.OS
 
         public bool IsCurrentThread => Thread.CurrentThread == thread;
 
-        internal void Enqueue(Action action) => queue.Add(action);
+        internal void Post(Action action) => queue.Add(action);
 
         private sealed class LooperContext : SynchronizationContext
         {
@@ -205,23 +205,7 @@ namespace Android.OS
                 this.looper = looper;
             }
 
-            public override void Post(SendOrPostCallback d, object state) => looper.Enqueue(() => d(state));
-        }
-    }
-
-    public class Handler
-    {
-        private readonly Looper looper;
-
-        public Handler(Looper looper)
-        {
-            this.looper = looper;
-        }
-
-        public bool Post(Action action)
-        {
-            looper.Enqueue(action);
-            return true;
+            public override void Post(SendOrPostCallback d, object state) => looper.Post(() => d(state));
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Xamarin.Forms
 
             public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-            public void BeginInvokeOnMainThread(Action action) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
+            public void BeginInvokeOnMainThread(Action action) => Android.OS.Looper.MainLooper.Post(action);
 
             public Ticker CreateTicker() => new HeadlessTicker();
 
@@ -161,7 +161,7 @@ namespace Xamarin.Forms.Platform.Android
 
         private static void Render(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (!global::Android.OS.Looper.MainLooper.IsCurrentThread)
+            if (Device.IsInvokeRequired)
             {
                 throw new InvalidOperationException($"Only the main thread can touch the views: {((Element)sender).StyleId}.{e.PropertyName}");
             }
