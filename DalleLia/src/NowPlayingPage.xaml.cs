@@ -68,7 +68,7 @@ namespace DalleLia
         {
             if (App.NowPlayingtimer == null)
             {
-                App.NowPlayingtimer = new TimerClass(TimeSpan.FromSeconds(Seconds), FirePLayingInfo);
+                App.NowPlayingtimer = new TimerClass(TimeSpan.FromSeconds(Seconds), FirePlayingInfo);
             }
             return App.NowPlayingtimer;
         }
@@ -77,7 +77,7 @@ namespace DalleLia
         /// The timer callback has no way to await, so the poll is started fire-and-forget.
         /// Exceptions are caught inside GetPlayingNowInfo itself.
         /// </summary>
-        private void FirePLayingInfo()
+        private void FirePlayingInfo()
         {
             GetPlayingNowInfo().SafeFireAndForget(false, null);
         }
@@ -532,9 +532,9 @@ namespace DalleLia
                     // it was.
                     if (_Station.StreamType != null)
                     {
-                        string NowPLaying = string.Empty;
+                        string NowPlaying = string.Empty;
                         string NowShow = string.Empty;
-                        string NowPLayingImg = string.Empty;
+                        string NowPlayingImgUrl = string.Empty;
                         string MainBackgroundImg = string.Empty;
                         string NowShowImg = string.Empty;
                         //goes through Now playing options
@@ -549,40 +549,40 @@ namespace DalleLia
 
                                     break;
                                 case (int)StreamType.Shoutcast:
-                                    var serializer3 = new XmlSerializer(typeof(SHOUTCASTSERVER));
+                                    var shoutcastSerializer = new XmlSerializer(typeof(SHOUTCASTSERVER));
                                     var client = new WebClient();
                                     // The Shoutcast stats address comes from the stream address by
                                     // turning its last "stream" into "stats".
-                                    var newURL = ReplaceLastOccurrence(_Station.Stream, "stream", "stats");
+                                    var statsUrl = ReplaceLastOccurrence(_Station.Stream, "stream", "stats");
                                     // The bytes are decoded with Encoding.Default and then encoded
                                     // again as UTF-8 before being read as XML.
-                                    var content = Encoding.Default.GetString(client.DownloadData(newURL));
-                                    System.IO.Stream memStream = new System.IO.MemoryStream(Encoding.UTF8.GetBytes(content));
+                                    var content = Encoding.Default.GetString(client.DownloadData(statsUrl));
+                                    System.IO.Stream statsStream = new System.IO.MemoryStream(Encoding.UTF8.GetBytes(content));
 
-                                    var shout = (SHOUTCASTSERVER)serializer3.Deserialize(memStream);
-                                    NowPLaying = shout.SONGTITLE;
+                                    var shout = (SHOUTCASTSERVER)shoutcastSerializer.Deserialize(statsStream);
+                                    NowPlaying = shout.SONGTITLE;
                                     break;
                                 case (int)StreamType.IcecastFour:
-                                    var serializer2 = new XmlSerializer(typeof(playlist));
+                                    var icecastSerializer = new XmlSerializer(typeof(playlist));
 
                                     var webclient = new WebClient();
                                     // For Icecast the track list is fetched from the stream
                                     // address with ".xspf" appended.
-                                    var html = Encoding.Default.GetString(webclient.DownloadData((_Station.Stream + ".xspf")));
-                                    System.IO.Stream memStream2 = new System.IO.MemoryStream(Encoding.UTF8.GetBytes(html));
+                                    var xspf = Encoding.Default.GetString(webclient.DownloadData((_Station.Stream + ".xspf")));
+                                    System.IO.Stream xspfStream = new System.IO.MemoryStream(Encoding.UTF8.GetBytes(xspf));
 
-                                    var icecast4 = (playlist)serializer2.Deserialize(memStream2);
-                                    NowPLaying = icecast4.trackList.track.title;
+                                    var icecastPlaylist = (playlist)icecastSerializer.Deserialize(xspfStream);
+                                    NowPlaying = icecastPlaylist.trackList.track.title;
                                     break;
                                 case (int)StreamType.Radio_Co:
-                                    HtmlWebViewSource html22 = new HtmlWebViewSource();
+                                    HtmlWebViewSource radioCoSource = new HtmlWebViewSource();
                                     // Radio.co metadata is shown by their player script running
                                     // inside the WebView. The timer is then stopped, since the
                                     // script keeps the title up to date itself.
-                                    html22.Html = $"<script src=\"https://code.jquery.com/jquery-1.11.3.min.js\"></script><script src=\"https://public.radio.co/playerapi/jquery.radiocoplayer.min.js\"></script><div class=\"radioplayer\" data-src=\"{_Station.Stream}\" data-autoplay=\"false\" data-playbutton=\"false\" data-volumeslider=\"false\" data-elapsedtime=\"false\" data-nowplaying=\"true\" data-showplayer=\"false\" data-volume=\"1\" data-showartwork=\"false\"></div><script>var player = $('.radioplayer').radiocoPlayer();</script>";
+                                    radioCoSource.Html = $"<script src=\"https://code.jquery.com/jquery-1.11.3.min.js\"></script><script src=\"https://public.radio.co/playerapi/jquery.radiocoplayer.min.js\"></script><div class=\"radioplayer\" data-src=\"{_Station.Stream}\" data-autoplay=\"false\" data-playbutton=\"false\" data-volumeslider=\"false\" data-elapsedtime=\"false\" data-nowplaying=\"true\" data-showplayer=\"false\" data-volume=\"1\" data-showartwork=\"false\"></div><script>var player = $('.radioplayer').radiocoPlayer();</script>";
                                     await Device.InvokeOnMainThreadAsync(() =>
                                     {
-                                        RadioCoNowPlaying.Source = html22;
+                                        RadioCoNowPlaying.Source = radioCoSource;
                                         RadioCoNowPlaying.IsVisible = true;
                                     });
                                     App.NowPlayingtimer.Stop();
@@ -597,7 +597,7 @@ namespace DalleLia
                                         // ServicePointManager.
                                         ServicePointManager.SecurityProtocol =
                                             SecurityProtocolType.Tls12;
-                                        var client2 = new RestClient(url);
+                                        var nowPlayingClient = new RestClient(url);
                                         var request = new RestRequest();
                                         // The current time as a binary value changes with every
                                         // call, which makes each request address unique.
@@ -622,13 +622,13 @@ namespace DalleLia
                                             Analytics.TrackEvent("CATCH: GetPlayingNowInfo(Addding Parameters)", ErrorHolding);
                                         }
 
-                                        var response2 = client2.Get(request);
-                                        if (response2.StatusCode == System.Net.HttpStatusCode.OK)
+                                        var nowPlayingResponse = nowPlayingClient.Get(request);
+                                        if (nowPlayingResponse.StatusCode == System.Net.HttpStatusCode.OK)
                                         {
                                             System.Collections.Generic.List<PlayingInfo> pInfoList = null;
                                             try
                                             {
-                                                pInfoList = JsonConvert.DeserializeObject<System.Collections.Generic.List<PlayingInfo>>(response2.Content);
+                                                pInfoList = JsonConvert.DeserializeObject<System.Collections.Generic.List<PlayingInfo>>(nowPlayingResponse.Content);
                                             }
                                             catch (Exception ex)
                                             {
@@ -643,21 +643,21 @@ namespace DalleLia
                                             {
                                                 if (!string.IsNullOrEmpty(pInfo.onAirNowPlayingArtist))
                                                 {
-                                                    NowPLaying = pInfo.onAirNowPlayingArtist;
+                                                    NowPlaying = pInfo.onAirNowPlayingArtist;
                                                 }
                                                 if (!string.IsNullOrEmpty(pInfo.onAirNowPlayingTitle))
                                                 {
                                                     // Artist and title go on separate lines. With only
                                                     // one of them set, it is shown alone.
-                                                    if (!string.IsNullOrEmpty(NowPLaying))
+                                                    if (!string.IsNullOrEmpty(NowPlaying))
                                                     {
-                                                        NowPLaying += Environment.NewLine;
+                                                        NowPlaying += Environment.NewLine;
                                                     }
-                                                    NowPLaying += pInfo.onAirNowPlayingTitle;
+                                                    NowPlaying += pInfo.onAirNowPlayingTitle;
                                                 }
                                                 if (!string.IsNullOrEmpty(pInfo.onAirNowPlayingImage))
                                                 {
-                                                    NowPLayingImg = pInfo.onAirNowPlayingImage;
+                                                    NowPlayingImgUrl = pInfo.onAirNowPlayingImage;
                                                 }
                                                 if (!string.IsNullOrEmpty(pInfo.MainBackgroundImg))
                                                 {
@@ -690,27 +690,27 @@ namespace DalleLia
                         // Views are only changed on the main thread.
                         await Device.InvokeOnMainThreadAsync(async () =>
                         {
-                        bool tempMargin = false;
+                        bool useNewTheme = false;
                         // A 5-character LogoPosSize switches the looked-up artwork to the full
                         // background in place of the small thumbnail.
                         if (!string.IsNullOrEmpty(_Station.LogoPosSize) && _Station.LogoPosSize.Length == 5)
                         {
-                            tempMargin = true;
+                            useNewTheme = true;
                         }
-                        if (!string.IsNullOrEmpty(NowPLaying))
+                        if (!string.IsNullOrEmpty(NowPlaying))
                         {
                             // Images and labels only change when the title text changes, so
                             // unchanged polls cause no fades.
-                            if (labNowPlaying.Text != NowPLaying)
+                            if (labNowPlaying.Text != NowPlaying)
                             {
-                                if (!string.IsNullOrEmpty(NowPLayingImg))
+                                if (!string.IsNullOrEmpty(NowPlayingImgUrl))
                                 {
                                     // The cast assumes the current source is a UriImageSource. A
                                     // bundled file source would throw here.
-                                    if (NowPlayingImg.Source == null || ((UriImageSource)NowPlayingImg.Source).GetValue(UriImageSource.UriProperty).ToString() != NowPLayingImg)
+                                    if (NowPlayingImg.Source == null || ((UriImageSource)NowPlayingImg.Source).GetValue(UriImageSource.UriProperty).ToString() != NowPlayingImgUrl)
                                     {
                                         await NowPlayingImg.FadeTo(0, 1000);
-                                        NowPlayingImg.Source = Xamarin.Forms.ImageSource.FromUri(new Uri(NowPLayingImg));
+                                        NowPlayingImg.Source = Xamarin.Forms.ImageSource.FromUri(new Uri(NowPlayingImgUrl));
                                         NowPlayingImg.IsVisible = true;
                                         NowPlayingImg.FadeTo(1, 1000);
                                     }
@@ -720,7 +720,7 @@ namespace DalleLia
                                     NowPlayingImg.IsVisible = false;
                                     // With no artwork from the station server, cover art is looked
                                     // up by the unescaped title. The call is not awaited.
-                                    ITunesNowPlaying(tempMargin, Uri.UnescapeDataString(NowPLaying));
+                                    ITunesNowPlaying(useNewTheme, Uri.UnescapeDataString(NowPlaying));
                                 }
                                 if (!string.IsNullOrEmpty(MainBackgroundImg))
                                 {
@@ -740,7 +740,7 @@ namespace DalleLia
                                 }
 
                                 labNowPlaying.IsVisible = true;
-                                labNowPlaying.Text = Uri.UnescapeDataString(NowPLaying);
+                                labNowPlaying.Text = Uri.UnescapeDataString(NowPlaying);
 
                             }
                         }
@@ -766,14 +766,14 @@ namespace DalleLia
                             }
                             if (!string.IsNullOrEmpty(NowShowImg))
                             {
-                                string CurrrentURL = string.Empty;
+                                string CurrentUrl = string.Empty;
                                 if (ShowImg.Source != null)
                                 {
                                     // Same assumption as above: the show image source must be a
                                     // UriImageSource.
-                                    CurrrentURL = ((UriImageSource)ShowImg.Source).GetValue(UriImageSource.UriProperty).ToString();
+                                    CurrentUrl = ((UriImageSource)ShowImg.Source).GetValue(UriImageSource.UriProperty).ToString();
                                 }
-                                if (ShowImg.Source == null || CurrrentURL != NowShowImg)
+                                if (ShowImg.Source == null || CurrentUrl != NowShowImg)
                                 {
                                     ShowGrid.IsVisible = true;
                                     await ShowImg.FadeTo(0, 1000);
@@ -826,17 +826,17 @@ namespace DalleLia
 
             ServicePointManager.SecurityProtocol =
                             SecurityProtocolType.Tls12;
-            var client2 = new RestClient(url);
+            var client = new RestClient(url);
             var request = new RestRequest();
 
             // Awaited, so that the main thread that calls this is not held up meanwhile.
-            var response2 = await client2.ExecuteGetAsync(request);
-            if (response2.StatusCode == System.Net.HttpStatusCode.OK)
+            var response = await client.ExecuteGetAsync(request);
+            if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 try
                 {
 
-                    var theMusic = JsonConvert.DeserializeObject<ITunesMusic>(response2.Content);
+                    var theMusic = JsonConvert.DeserializeObject<ITunesMusic>(response.Content);
                     if (theMusic != null)
                     {
                         var itune = theMusic.results.Where(x => x.artworkUrl100 != null).FirstOrDefault();
