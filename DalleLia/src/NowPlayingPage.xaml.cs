@@ -120,8 +120,7 @@ namespace DalleLia
             App.NowPlayingtimer = GetTimerClass(15);
             if (currentStation == null)
             {
-                var ExecuteOrNot = await GetClosestStation();
-                if (ExecuteOrNot)
+                if (await GetClosestStation())
                 {
                     // Polls once right away so the screen fills in without waiting 15 seconds for
                     // the first timer tick.
@@ -321,8 +320,7 @@ namespace DalleLia
                     // Color strings are parsed with ColorTypeConverter, so any format it accepts
                     // works, for example "#FF0000". An unparseable value is reported to analytics
                     // and the row keeps its XAML colour of #FAFAFA.
-                    var BackgroundColor = (Color)converter.ConvertFromInvariantString(_Station.BackgroundColor);
-                    gridNowPLayingRow.BackgroundColor = BackgroundColor;
+                    gridNowPLayingRow.BackgroundColor = (Color)converter.ConvertFromInvariantString(_Station.BackgroundColor);
                 }
             }
             catch (Exception ex)
@@ -335,10 +333,7 @@ namespace DalleLia
             {
                 if (!string.IsNullOrEmpty(_Station.MainBackgroundColor))
                 {
-                    var BackColor = (Color)converter.ConvertFromInvariantString(_Station.MainBackgroundColor);
-                    // This sets the page's own BackgroundColor, not the local variable declared in
-                    // the try block above.
-                    BackgroundColor = BackColor;
+                    BackgroundColor = (Color)converter.ConvertFromInvariantString(_Station.MainBackgroundColor);
                 }
                 if (!string.IsNullOrEmpty(_Station.MainBackgroundImg))
                 {
@@ -513,8 +508,7 @@ namespace DalleLia
             if (place == -1)
                 return Source;
 
-            string result = Source.Remove(place, Find.Length).Insert(place, Replace);
-            return result;
+            return Source.Remove(place, Find.Length).Insert(place, Replace);
         }
 
         /// <summary>
@@ -568,7 +562,7 @@ namespace DalleLia
                                     var webclient = new WebClient();
                                     // For Icecast the track list is fetched from the stream
                                     // address with ".xspf" appended.
-                                    var xspf = Encoding.Default.GetString(webclient.DownloadData((_Station.Stream + ".xspf")));
+                                    var xspf = Encoding.Default.GetString(webclient.DownloadData(_Station.Stream + ".xspf"));
                                     System.IO.Stream xspfStream = new System.IO.MemoryStream(Encoding.UTF8.GetBytes(xspf));
 
                                     var icecastPlaylist = (playlist)icecastSerializer.Deserialize(xspfStream);
